@@ -82,7 +82,7 @@ namespace TetrisClient.Game
                 block.Move(Blocks.Directions.Right);
             }
 
-            BlockAttempt result = _board.TryAddBlock(block);
+            Board.CollisionTestResult result = _board.TryAddBlock(block);
 
             if(result.Result)
 			{
