@@ -146,6 +146,23 @@ namespace TetrisClient.Tests
             Assert.Equal(20, scores.Single().Score);
             Assert.NotSame(line, player.ActiveBlock);
             Assert.Equal(4, FallingCells(state));
+
+            // The piece reaches below the cleared row: only the rows above that row drop.
+            state = NewGame(4, 8, players);
+            scores.Clear();
+            state.ScoreChanged += (sender, e) => scores.Add(e);
+            state.UpdateState(BoardBytes(4, 8, ".0..", ".000", ".00.", ".0.0"));
+            line = NewLine();
+            state.AddBlock(line, player);
+            while (state.MoveBlock(line, Directions.Down))
+            {
+            }
+
+            Assert.Equal(new[] {"....", "00..", "000.", "00.0"}, Enumerable.Range(4, 4).Select(y => Row(state, 4, 8, y)));
+            Assert.Equal(10, scores.Single().Score);
+            Assert.NotNull(player.ActiveBlock);
+            Assert.NotSame(line, player.ActiveBlock);
+            Assert.Equal(4, FallingCells(state));
         }
 
         [Fact]

@@ -111,9 +111,11 @@ namespace TetrisClient.Game
                 rowNumbers.Add(insert.PosY);
             }
             var linesCleared = 0;
+            var highestClearedRow = 0;
             foreach (var row in rowNumbers.Where(IsLineFull))
             {
                 linesCleared++;
+                highestClearedRow = Math.Max(highestClearedRow, row);
                 //clears the row
                 for (var i = 0; i < Width; i++)
                 {
@@ -122,8 +124,6 @@ namespace TetrisClient.Game
             }
             //moves down the stack
             if (linesCleared == 0) return;
-            rowNumbers.Sort();
-            var highestClearedRow = rowNumbers[rowNumbers.Count - 1];
             for (var m = 0; m < linesCleared; m++)
             {
                 for (var row = highestClearedRow - 1; row >= 0; row--)
