@@ -5,18 +5,16 @@ namespace TetrisClient.Blocks
 {
     public static class ComplexBlockTypes
     {
+	    private static readonly Random Rand = new Random();
+
 	    /// <summary>
 	    /// Picks one of the seven shapes uniformly and returns it with its cells at the board
 	    /// origin.
 	    /// </summary>
 	    public static IBlock GetRandomBlock()
 	    {
-		    // A new Random is seeded from the clock on every call. Calls made very close together
-		    // can therefore return the same shape.
-		    Random rand = new Random();
-
 		    var types = (ComplexBlockType[]) Enum.GetValues(typeof (ComplexBlockType));
-		    ComplexBlockType type = types[rand.Next(0, types.Length)];
+		    ComplexBlockType type = types[Rand.Next(0, types.Length)];
 
 		    return new ComplexBlock(GenerateBlock(type));
 	    }
