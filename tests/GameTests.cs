@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Media;
@@ -130,39 +131,31 @@ namespace TetrisClient.Tests
         {
             var players = NewPlayers(1);
             var player = players.GetPlayerByID(1);
-            var state = NewGame(4, 8, players);
             var scores = new List<ScoreChangedEventArgs>();
-            state.ScoreChanged += (sender, e) => scores.Add(e);
-            state.UpdateState(BoardBytes(4, 8, "..0.", "...0", ".000", ".000"));
-
-            var line = NewLine();
-            state.AddBlock(line, player);
-            while (state.MoveBlock(line, Directions.Down))
+            Func<string[], string[]> dropLineOn = bottomRows =>
             {
-            }
+                var state = NewGame(4, 8, players);
+                state.ScoreChanged += (sender, e) => scores.Add(e);
+                state.UpdateState(BoardBytes(4, 8, bottomRows));
+                var line = NewLine();
+                state.AddBlock(line, player);
+                while (state.MoveBlock(line, Directions.Down))
+                {
+                }
+                Assert.NotNull(player.ActiveBlock);
+                Assert.NotSame(line, player.ActiveBlock);
+                Assert.Equal(4, FallingCells(state));
+                return Enumerable.Range(4, 4).Select(y => Row(state, 4, 8, y)).ToArray();
+            };
 
-            Assert.Equal(new[] {"....", "....", "0.0.", "0..0"}, Enumerable.Range(4, 4).Select(y => Row(state, 4, 8, y)));
+            Assert.Equal(new[] {"....", "....", "0.0.", "0..0"}, dropLineOn(new[] {"..0.", "...0", ".000", ".000"}));
             Assert.Equal(1, scores.Single().ID);
             Assert.Equal(20, scores.Single().Score);
-            Assert.NotSame(line, player.ActiveBlock);
-            Assert.Equal(4, FallingCells(state));
 
             // The piece reaches below the cleared row: only the rows above that row drop.
-            state = NewGame(4, 8, players);
             scores.Clear();
-            state.ScoreChanged += (sender, e) => scores.Add(e);
-            state.UpdateState(BoardBytes(4, 8, ".0..", ".000", ".00.", ".0.0"));
-            line = NewLine();
-            state.AddBlock(line, player);
-            while (state.MoveBlock(line, Directions.Down))
-            {
-            }
-
-            Assert.Equal(new[] {"....", "00..", "000.", "00.0"}, Enumerable.Range(4, 4).Select(y => Row(state, 4, 8, y)));
+            Assert.Equal(new[] {"....", "00..", "000.", "00.0"}, dropLineOn(new[] {".0..", ".000", ".00.", ".0.0"}));
             Assert.Equal(10, scores.Single().Score);
-            Assert.NotNull(player.ActiveBlock);
-            Assert.NotSame(line, player.ActiveBlock);
-            Assert.Equal(4, FallingCells(state));
         }
 
         [Fact]
