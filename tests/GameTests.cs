@@ -156,6 +156,12 @@ namespace TetrisClient.Tests
             scores.Clear();
             Assert.Equal(new[] {"....", "00..", "000.", "00.0"}, dropLineOn(new[] {".0..", ".000", ".00.", ".0.0"}));
             Assert.Equal(10, scores.Single().Score);
+
+            // Two cleared rows with rows between them: those rows drop once, and the piece's owner scores.
+            scores.Clear();
+            Assert.Equal(new[] {"....", "....", "00..", "0.0."}, dropLineOn(new[] {".000", ".0..", "..0.", ".000"}));
+            Assert.Equal(1, scores.Single().ID);
+            Assert.Equal(20, scores.Single().Score);
         }
 
         [Fact]

@@ -111,11 +111,11 @@ namespace TetrisClient.Game
                 rowNumbers.Add(insert.PosY);
             }
             var linesCleared = 0;
-            var highestClearedRow = 0;
+            var clearedRows = new List<int>();
             foreach (var row in rowNumbers.Where(IsLineFull))
             {
                 linesCleared++;
-                highestClearedRow = Math.Max(highestClearedRow, row);
+                clearedRows.Add(row);
                 //clears the row
                 for (var i = 0; i < Width; i++)
                 {
@@ -124,9 +124,11 @@ namespace TetrisClient.Game
             }
             //moves down the stack
             if (linesCleared == 0) return;
-            for (var m = 0; m < linesCleared; m++)
+            //the topmost cleared row first, so the rows below it keep their numbers
+            clearedRows.Sort();
+            foreach (var clearedRow in clearedRows)
             {
-                for (var row = highestClearedRow - 1; row >= 0; row--)
+                for (var row = clearedRow - 1; row >= 0; row--)
                 {
                     for (var col = 0; col < Width; col++)
                     {
