@@ -307,12 +307,16 @@ namespace TetrisClient
                 }
                 if (!_playerHolder.GetPlayerByID(data.HeartBeat.ID).PlayerConnected)
                 {
-                    var connection = new UDPConnection(data.Host, data.Port);
-                    _connections.AddConnection(connection);
-                    UpdateConnections();
+                    // A player that comes back after missed heartbeats already has its connection.
+                    if (!_connections.HasConnection(data.Host, data.Port))
+                    {
+                        var connection = new UDPConnection(data.Host, data.Port);
+                        _connections.AddConnection(connection);
+                        UpdateConnections();
+                        _playersJoined++;
+                    }
                     _playerHolder.GetPlayerByID(data.HeartBeat.ID).PlayerConnected = true;
-                    _playersJoined++;
-                    if (_playerHolder.ConnectedCount == _maxPlayers && playerId == 1)
+                    if (_playerHolder.ConnectedCount == _maxPlayers && playerId == 1 && !_gameStarted)
                     {
                         StartGame();
                     }

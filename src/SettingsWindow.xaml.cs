@@ -142,11 +142,12 @@ namespace TetrisClient
 			_paramChanged = false;
 			_oldMaxPlayers = MaxPlayersInput.Text;
 			// Each player needs a 4-column spawn lane. For example, 5 players raise the minimum
-			// width to 20, and a smaller width is increased to match.
+			// width to 20, and a smaller width is increased to match and kept as the fallback.
 			MinBoardWidth = nr*4;
 			if (int.Parse(BoardWidthInput.Text) < MinBoardWidth)
 			{
 				BoardWidthInput.Text = MinBoardWidth.ToString();
+				_oldBoardWidth = BoardWidthInput.Text;
 			}
 		}
 

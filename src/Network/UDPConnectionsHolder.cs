@@ -28,6 +28,19 @@ namespace TetrisClient.Network
             _connections.Add(connection);
         }
 
+        /// <summary>
+        /// True if a connection already sends to this host and port.
+        /// </summary>
+        public bool HasConnection(string host, int sendPort)
+        {
+            for (var i = 0; i < _connections.Count; i++)
+            {
+                if (_connections[i].Host == host && _connections[i].SendPort == sendPort)
+                    return true;
+            }
+            return false;
+        }
+
         public void Send(ISendableGameState state)
         {
             for (var i = 0; i < _connections.Count; i++)
