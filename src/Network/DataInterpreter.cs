@@ -90,12 +90,9 @@ namespace TetrisClient.Network
 				_data = new byte[data.Length - 2];
 				Array.Copy(data, 2, _data, 0, _data.Length);
 
-				byte[] typeArr = new byte[2];
-				Array.Copy(data, 0, typeArr, 0, 2);
-
 				// Type values not named in DataType are cast through unchanged. None of the typed
 				// getters match them, so they all return null.
-				Type = (DataType)BitConverter.ToInt16(typeArr, 0);
+				Type = (DataType)BitConverter.ToInt16(data, 0);
 			}
 
             Host = host;

@@ -124,11 +124,11 @@ namespace TetrisClient.Network
 
         public void Send(ISendableGameState state)
         {
-            // Type tag 2, then the state's own bytes.
+            // BOARD type tag, then the state's own bytes.
             var stateBytes = state.GetBytes();
             var newBytes = new byte[stateBytes.Length + 2];
 
-            Array.Copy(BitConverter.GetBytes((short) 2), 0, newBytes, 0, 2);
+            Array.Copy(BitConverter.GetBytes((short) DataInterpreter.DataType.BOARD), 0, newBytes, 0, 2);
             Array.Copy(stateBytes, 0, newBytes, 2, stateBytes.Length);
 
             Send(newBytes);
@@ -136,16 +136,15 @@ namespace TetrisClient.Network
 
         public void Send(PlayerCommand command)
         {
-            var sendBytes = command.Bytes;
-            Send(sendBytes);
+            Send(command.Bytes);
         }
 
         public void Send(ScoreUpdate scoreUpdate)
         {
-            // Type tag 5 followed by exactly five bytes copied from the score update.
+            // SCORE type tag followed by exactly five bytes copied from the score update.
             byte[] newBytes = new byte[7];
 
-            Array.Copy(BitConverter.GetBytes((short) 5), 0, newBytes, 0, 2);
+            Array.Copy(BitConverter.GetBytes((short) DataInterpreter.DataType.SCORE), 0, newBytes, 0, 2);
             Array.Copy(scoreUpdate.Bytes, 0, newBytes, 2, 5);
 
             Send(newBytes);
@@ -154,21 +153,21 @@ namespace TetrisClient.Network
 
         public void Send(HeartBeat heartBeat)
         {
-            // Type tag 6 plus a single byte: the heartbeat ID.
+            // HEARTBEAT type tag plus a single byte: the heartbeat ID.
             var newBytes = new byte[3];
 
-            Array.Copy(BitConverter.GetBytes((Int16)6), 0, newBytes, 0, 2);
+            Array.Copy(BitConverter.GetBytes((Int16)DataInterpreter.DataType.HEARTBEAT), 0, newBytes, 0, 2);
             newBytes[2] = heartBeat.ID;
             Send(newBytes);
         }
 
         public void Send(String message)
         {
-            // Type tag 3; characters outside ASCII are replaced during encoding.
+            // STRING type tag; characters outside ASCII are replaced during encoding.
             var stateBytes = Encoding.ASCII.GetBytes(message);
             var newBytes = new byte[stateBytes.Length + 2];
 
-            Array.Copy(BitConverter.GetBytes((short) 3), 0, newBytes, 0, 2);
+            Array.Copy(BitConverter.GetBytes((short) DataInterpreter.DataType.STRING), 0, newBytes, 0, 2);
             Array.Copy(stateBytes, 0, newBytes, 2, stateBytes.Length);
 
             Send(newBytes);
