@@ -79,8 +79,8 @@ namespace TetrisClient
         private UDPConnectionsHolder _connections;
         private PlayerHolder _playerHolder;
         private bool _gameStarted;
-        private Timer _checkHeartBitTimer;
-        private Timer _sendHeartBitTimer;
+        private Timer _checkHeartBeatTimer;
+        private Timer _sendHeartBeatTimer;
         private Timer _gameTimer;
         private int _playersJoined = 1;
         private int _boardWidth = 12;
@@ -132,10 +132,10 @@ namespace TetrisClient
             _playerHolder.AddPlayer(Colors.DarkOliveGreen);
             _playerHolder.AddPlayer(Colors.SandyBrown);
             _playerHolder.GetPlayerByID(0).PlayerConnected = true;
-            _checkHeartBitTimer = new Timer(750) {AutoReset = true};
-            _checkHeartBitTimer.Elapsed += CheckHeartBitTimerElapsed;
-            _sendHeartBitTimer = new Timer(250) { AutoReset = true };
-            _sendHeartBitTimer.Elapsed += SendHeartBitTimerElapsed;
+            _checkHeartBeatTimer = new Timer(750) {AutoReset = true};
+            _checkHeartBeatTimer.Elapsed += CheckHeartBeatTimerElapsed;
+            _sendHeartBeatTimer = new Timer(250) { AutoReset = true };
+            _sendHeartBeatTimer.Elapsed += SendHeartBeatTimerElapsed;
             _gameTimer = new Timer(1000) { AutoReset = true};
         }
 
@@ -162,26 +162,26 @@ namespace TetrisClient
             gamecontroller.MoveRight += GcMoveRight;
             gamecontroller.MoveUp += GcMoveUp;
             this.TopBar.Fill = new SolidColorBrush(_playerHolder.GetPlayerByID(playerId).Color);
-            _sendHeartBitTimer.Start();
-            _checkHeartBitTimer.Start();
+            _sendHeartBeatTimer.Start();
+            _checkHeartBeatTimer.Start();
         }
 
         /// <summary>
-        /// Handles the Elapsed event of the SendHeartBitTimer.
+        /// Handles the Elapsed event of the SendHeartBeatTimer.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.Timers.ElapsedEventArgs" /> instance containing the event data.</param>
-        void SendHeartBitTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+        void SendHeartBeatTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             _connections.Send(new HeartBeat(playerId));
         }
 
         /// <summary>
-        /// Handles the Elapsed event of the CheckHeartBitTimer.
+        /// Handles the Elapsed event of the CheckHeartBeatTimer.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="System.Timers.ElapsedEventArgs"/> instance containing the event data.</param>
-        void CheckHeartBitTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
+        void CheckHeartBeatTimerElapsed(object sender, System.Timers.ElapsedEventArgs e)
         {
             for (var i = 1; i < _playerHolder.Count; i++)
             {
@@ -409,7 +409,7 @@ namespace TetrisClient
             if (playerId == 1)
                 _icGameState.RotateBlock(gamecontroller.Owner.ActiveBlock);
             else
-                _udpConnector.Send(new PlayerCommand((int)gamecontroller.Owner.ID, Directions.Up));
+                _udpConnector.Send(new PlayerCommand(gamecontroller.Owner.ID, Directions.Up));
         }
 
         private void GcMoveDown(object sender, EventArgs e)
@@ -418,7 +418,7 @@ namespace TetrisClient
             if (playerId == 1)
                 _icGameState.MoveBlock(gamecontroller.Owner.ActiveBlock, Directions.Down);
             else
-                _udpConnector.Send(new PlayerCommand((int)gamecontroller.Owner.ID, Directions.Down));
+                _udpConnector.Send(new PlayerCommand(gamecontroller.Owner.ID, Directions.Down));
         }
 
         private void GcMoveLeft(object sender, EventArgs e)
@@ -427,7 +427,7 @@ namespace TetrisClient
             if (playerId == 1)
                 _icGameState.MoveBlock(gamecontroller.Owner.ActiveBlock, Directions.Left);
             else
-                _udpConnector.Send(new PlayerCommand((int)gamecontroller.Owner.ID, Directions.Left));
+                _udpConnector.Send(new PlayerCommand(gamecontroller.Owner.ID, Directions.Left));
         }
 
         private void GcMoveRight(object sender, EventArgs e)
@@ -436,7 +436,7 @@ namespace TetrisClient
             if (playerId == 1)
                 _icGameState.MoveBlock(gamecontroller.Owner.ActiveBlock, Directions.Right);
             else
-                _udpConnector.Send(new PlayerCommand((int)gamecontroller.Owner.ID, Directions.Right));
+                _udpConnector.Send(new PlayerCommand(gamecontroller.Owner.ID, Directions.Right));
         }
 
         /// <summary>
@@ -476,8 +476,8 @@ namespace TetrisClient
         private void Window_Closed(object sender, EventArgs e)
         {
             _gameTimer.Stop();
-            _sendHeartBitTimer.Stop();
-            _checkHeartBitTimer.Stop();
+            _sendHeartBeatTimer.Stop();
+            _checkHeartBeatTimer.Stop();
             _udpConnector.Stop();
             ErrorLogger.SaveLog();
         }
