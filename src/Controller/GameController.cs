@@ -46,7 +46,7 @@ namespace TetrisClient.Controller
             InputGestureCollection rcol = new InputGestureCollection();
             InputGesture rgest = new KeyGesture(Key.Right, ModifierKeys.None);
             rcol.Add(rgest);
-            _moveRight.Command = new RoutedUICommand("move right pressed", "Left", GetType(), rcol);
+            _moveRight.Command = new RoutedUICommand("move right pressed", "Right", GetType(), rcol);
             _moveRight.Executed += new ExecutedRoutedEventHandler(MoveRightExecuted);
             cbc.Add(_moveRight);
 
@@ -62,7 +62,7 @@ namespace TetrisClient.Controller
             InputGestureCollection ucol = new InputGestureCollection();
             InputGesture ugest = new KeyGesture(Key.Up, ModifierKeys.None);
             ucol.Add(ugest);
-            _moveUp.Command = new RoutedUICommand("move up pressed", "Yp", GetType(), ucol);
+            _moveUp.Command = new RoutedUICommand("move up pressed", "Up", GetType(), ucol);
             _moveUp.Executed += new ExecutedRoutedEventHandler(MoveUpExecuted);
             cbc.Add(_moveUp);
         }
@@ -87,7 +87,7 @@ namespace TetrisClient.Controller
             InputGestureCollection rcol = new InputGestureCollection();
             InputGesture rgest = new KeyGesture(keyRight, ModifierKeys.None);
             rcol.Add(rgest);
-            _moveRight.Command = new RoutedUICommand("move right pressed", "Left", GetType(), rcol);
+            _moveRight.Command = new RoutedUICommand("move right pressed", "Right", GetType(), rcol);
             _moveRight.Executed += new ExecutedRoutedEventHandler(MoveRightExecuted);
             cbc.Add(_moveRight);
 
@@ -103,7 +103,7 @@ namespace TetrisClient.Controller
             InputGestureCollection ucol = new InputGestureCollection();
             InputGesture ugest = new KeyGesture(keyUp, ModifierKeys.None);
             ucol.Add(ugest);
-            _moveUp.Command = new RoutedUICommand("move up pressed", "Yp", GetType(), ucol);
+            _moveUp.Command = new RoutedUICommand("move up pressed", "Up", GetType(), ucol);
             _moveUp.Executed += new ExecutedRoutedEventHandler(MoveUpExecuted);
             cbc.Add(_moveUp);
         }
