@@ -15,10 +15,10 @@ namespace TetrisClient.Controller
 			get { return new[]{(byte)DataInterpreter.DataType.COMMAND, (byte)0, (byte)PlayerID, (byte)KeyPressed}; }
 		}
 
-		public PlayerCommand(int playerId, Directions keypadPressed)
+		public PlayerCommand(int playerId, Directions keyPressed)
 		{
 			PlayerID = playerId;
-			KeyPressed = keypadPressed;
+			KeyPressed = keyPressed;
 		}
 
 		/// <summary>

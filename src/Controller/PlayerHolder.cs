@@ -32,8 +32,8 @@ namespace TetrisClient.Controller
         {
             get
             {
-                var names = _players.Where(a => a.Value.PlayerConnected);
-                return names.Count() - 1;
+                var connectedPlayers = _players.Where(a => a.Value.PlayerConnected);
+                return connectedPlayers.Count() - 1;
             }
         }
 

@@ -249,9 +249,9 @@ namespace TetrisClient.Game
                     {
                         block.SetSolid(true);
                         CheckLines(block);
-                        var temp = block.GetOwner();
+                        var owner = block.GetOwner();
                         block.SetOwner(_playerHolder.GetPlayerByID(0));
-                        BlockTouchedBottom(this, new BlockTouchedBottomEventArgs(temp));
+                        BlockTouchedBottom(this, new BlockTouchedBottomEventArgs(owner));
                     }
                 }
                 return false;
