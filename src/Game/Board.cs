@@ -110,11 +110,9 @@ namespace TetrisClient.Game
             {
                 rowNumbers.Add(insert.PosY);
             }
-            var linesCleared = 0;
             var clearedRows = new List<int>();
             foreach (var row in rowNumbers.Where(IsLineFull))
             {
-                linesCleared++;
                 clearedRows.Add(row);
                 //clears the row
                 for (var i = 0; i < Width; i++)
@@ -123,7 +121,7 @@ namespace TetrisClient.Game
                 }
             }
             //moves down the stack
-            if (linesCleared == 0) return;
+            if (clearedRows.Count == 0) return;
             //the topmost cleared row first, so the rows below it keep their numbers
             clearedRows.Sort();
             foreach (var clearedRow in clearedRows)
@@ -142,7 +140,7 @@ namespace TetrisClient.Game
 
             //raises the event with the number of rows cleared.
             if (LineCleared != null)
-                LineCleared(this, new LineClearedEventArgs(block.GetOwner(), linesCleared));
+                LineCleared(this, new LineClearedEventArgs(block.GetOwner(), clearedRows.Count));
         }
 
         /// <summary>
